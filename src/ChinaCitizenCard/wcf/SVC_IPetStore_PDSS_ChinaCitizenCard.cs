@@ -125,7 +125,7 @@ namespace vs.com.dalbero.pdss.pet_store.ChinaCitizenCard.wcf
                             if (iRet == 1)
                             {
                                 System.Console.WriteLine("读卡操作成功！");
-                                FillData();
+                                return FillData();
                             }
                             else {
                                 System.Console.WriteLine("读卡操作失败！");
@@ -151,7 +151,7 @@ namespace vs.com.dalbero.pdss.pet_store.ChinaCitizenCard.wcf
         }
 
         #region ChineseCitizenCard
-        private void FillData()
+        private string[] FillData()
         {
             System.Text.Encoding codeEncoding = System.Text.Encoding.GetEncoding("GB2312");
 
@@ -224,6 +224,11 @@ namespace vs.com.dalbero.pdss.pet_store.ChinaCitizenCard.wcf
             System.Console.WriteLine("有效期間 = {0} ", codeEncoding.GetString(strTmpStartDate).Replace("\0", "").Trim() + "-" + codeEncoding.GetString(strTmpEndDate).Replace("\0", "").Trim());
             mydate = codeEncoding.GetString(strTmpStartDate);
             mydate = codeEncoding.GetString(strTmpEndDate);
+            return new string[] { codeEncoding.GetString(strTmpName).Trim('\0'), codeEncoding.GetString(strTmpPeopleSex).Replace("\0", "").Trim(),
+                codeEncoding.GetString(strTmpNation).Replace("\0", "").Trim(), codeEncoding.GetString(strTmpBirthday).Replace("\0", "").Trim(),
+                codeEncoding.GetString(strTmpAddress).Trim('\0'), codeEncoding.GetString(strTmpID).Replace("\0", "").Trim(),
+                codeEncoding.GetString(strTmpDepartment).Replace("\0", "").Trim(), codeEncoding.GetString(strTmpStartDate).Replace("\0", "").Trim(),
+                codeEncoding.GetString(strTmpEndDate).Replace("\0", "").Trim() };
         }
         #endregion
 
