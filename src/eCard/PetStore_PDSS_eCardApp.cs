@@ -60,12 +60,13 @@ namespace vs.com.dalbero.pdss.pet_store.eCard
         public string HW_readSectorDataByBlock(int SectorIndex, string sKeyType, string sKey)
         {
             byte[] data = new byte[64];
+            byte[] key = ToBytes(sKey);
             return Run("HW_readSectorDataByBlock", data, () =>
             {
                 byte[] block = new byte[16];
                 for (int i = 0; i < 4; i++)
                 {
-                    int iRet = Dev_ReadBlockDataPW(SectorIndex * 4 + i, KeyType(sKeyType), ToBytes(sKey), block);
+                    int iRet = Dev_ReadBlockDataPW(SectorIndex * 4 + i, KeyType(sKeyType), key, block);
                     if (iRet != 0)
                         return iRet;
                     Array.Copy(block, 0, data, i * 16, 16);
