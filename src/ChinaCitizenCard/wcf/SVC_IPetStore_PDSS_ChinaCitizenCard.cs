@@ -274,6 +274,7 @@ namespace vs.com.dalbero.pdss.pet_store.ChinaCitizenCard.wcf
             {
                 System.Console.WriteLine(ex.ToString());
             }
+            m_IsInitialized = false;
             return false;
         }
 
