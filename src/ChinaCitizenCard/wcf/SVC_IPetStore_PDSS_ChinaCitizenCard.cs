@@ -46,7 +46,7 @@ namespace vs.com.dalbero.pdss.pet_store.ChinaCitizenCard.wcf
             public char validtermOfEnd;
         }
 
-        [DllImport(@"lib\CPP_LibPetStore_PDSS.dll", CharSet = CharSet.Ansi)]
+        [DllImport(strAPIDLL, CharSet = CharSet.Ansi)]
         static extern uint setlocale2(string sLocale);                              //1.設置 local，以解決 GB2312 的損盒字體，傳 "zh_CN" 或 ""。
 
         [DllImport(strDriverDLL, CharSet = CharSet.Auto)]
