@@ -156,40 +156,40 @@ namespace vs.com.dalbero.pdss.pet_store.ChinaCitizenCard.wcf
             System.Text.Encoding codeEncoding = System.Text.Encoding.GetEncoding("GB2312");
 
             byte[] strTmpName = new byte[30];
-            int strTempName = 30;
-            GetPeopleName(ref strTmpName[0], ref strTempName);
+            int strLen = 30;
+            GetPeopleName(ref strTmpName[0], ref strLen);
 
             byte[] strTmpID = new byte[36];
-            strTempName = 36;
-            GetPeopleIDCode(ref strTmpID[0], ref strTempName);
+            strLen = 36;
+            GetPeopleIDCode(ref strTmpID[0], ref strLen);
 
             byte[] strTmpNation = new byte[30];
-            strTempName = 3;
-            GetPeopleNation(ref strTmpNation[0], ref strTempName);
+            strLen = 3;
+            GetPeopleNation(ref strTmpNation[0], ref strLen);
 
             byte[] strTmpStartDate = new byte[30];
-            strTempName = 16;
-            GetStartDate(ref strTmpStartDate[0], ref strTempName);
+            strLen = 16;
+            GetStartDate(ref strTmpStartDate[0], ref strLen);
 
             byte[] strTmpBirthday = new byte[30];
-            strTempName = 16;
-            GetPeopleBirthday(ref strTmpBirthday[0], ref strTempName);
+            strLen = 16;
+            GetPeopleBirthday(ref strTmpBirthday[0], ref strLen);
 
             byte[] strTmpAddress = new byte[70];
-            strTempName = 70;
-            GetPeopleAddress(ref strTmpAddress[0], ref strTempName);
+            strLen = 70;
+            GetPeopleAddress(ref strTmpAddress[0], ref strLen);
 
             byte[] strTmpEndDate = new byte[30];
-            strTempName = 16;
-            GetEndDate(ref strTmpEndDate[0], ref strTempName);
+            strLen = 16;
+            GetEndDate(ref strTmpEndDate[0], ref strLen);
 
             byte[] strTmpDepartment = new byte[30];
-            strTempName = 30;
-            GetDepartment(ref strTmpDepartment[0], ref strTempName);
+            strLen = 30;
+            GetDepartment(ref strTmpDepartment[0], ref strLen);
 
             byte[] strTmpPeopleSex = new byte[30];
-            strTempName = 3;
-            GetPeopleSex(ref strTmpPeopleSex[0], ref strTempName);
+            strLen = 3;
+            GetPeopleSex(ref strTmpPeopleSex[0], ref strLen);
 
             byte[] strTmpSamID = new byte[32];
             CVR_GetSAMID(ref strTmpSamID[0]);
