@@ -194,36 +194,22 @@ namespace vs.com.dalbero.pdss.pet_store.ChinaCitizenCard.wcf
             byte[] strTmpSamID = new byte[32];
             CVR_GetSAMID(ref strTmpSamID[0]);
             System.Console.WriteLine("地址 = {0} ", codeEncoding.GetString(strTmpAddress).Trim('\0'));
-            string mydate = codeEncoding.GetString(strTmpAddress);
 
             System.Console.WriteLine("性別 = {0} ", codeEncoding.GetString(strTmpPeopleSex).Replace("\0", "").Trim());
-            mydate = codeEncoding.GetString(strTmpPeopleSex);
 
             System.Console.WriteLine("生日 = {0} ", codeEncoding.GetString(strTmpBirthday).Replace("\0", "").Trim());
-            mydate = codeEncoding.GetString(strTmpBirthday);
 
             System.Console.WriteLine("signdate = {0} ", codeEncoding.GetString(strTmpDepartment).Replace("\0", "").Trim());
-            mydate = codeEncoding.GetString(strTmpDepartment);
 
             System.Console.WriteLine("CardID = {0} ", codeEncoding.GetString(strTmpID).Replace("\0", "").Trim());
-            mydate = codeEncoding.GetString(strTmpID);
 
             System.Console.WriteLine("姓名 = {0} ", codeEncoding.GetString(strTmpName).Trim('\0'));
-            mydate = codeEncoding.GetString(strTmpName).Trim('\0');
-            byte[] ressd = codeEncoding.GetBytes("王小明");
-
-            ressd = System.Text.Encoding.Convert(codeEncoding, System.Text.Encoding.UTF8, strTmpName);
-            mydate = System.Text.Encoding.UTF8.GetString(ressd);
 
             System.Console.WriteLine("民族 = {0} ", codeEncoding.GetString(strTmpNation).Replace("\0", "").Trim());
-            mydate = codeEncoding.GetString(strTmpNation);
 
             System.Console.WriteLine("安全模块号 = {0} ", codeEncoding.GetString(strTmpSamID).Replace("\0", "").Trim());
-            mydate = codeEncoding.GetString(strTmpSamID);
 
             System.Console.WriteLine("有效期間 = {0} ", codeEncoding.GetString(strTmpStartDate).Replace("\0", "").Trim() + "-" + codeEncoding.GetString(strTmpEndDate).Replace("\0", "").Trim());
-            mydate = codeEncoding.GetString(strTmpStartDate);
-            mydate = codeEncoding.GetString(strTmpEndDate);
             return new string[] { codeEncoding.GetString(strTmpName).Trim('\0'), codeEncoding.GetString(strTmpPeopleSex).Replace("\0", "").Trim(),
                 codeEncoding.GetString(strTmpNation).Replace("\0", "").Trim(), codeEncoding.GetString(strTmpBirthday).Replace("\0", "").Trim(),
                 codeEncoding.GetString(strTmpAddress).Trim('\0'), codeEncoding.GetString(strTmpID).Replace("\0", "").Trim(),
