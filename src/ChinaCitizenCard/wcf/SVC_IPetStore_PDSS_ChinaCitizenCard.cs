@@ -280,7 +280,6 @@ namespace vs.com.dalbero.pdss.pet_store.ChinaCitizenCard.wcf
                 MessageProperties prop = context.IncomingMessageProperties;
                 RemoteEndpointMessageProperty endpoint = prop[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
                 string ip = endpoint.Address;
-                string port = endpoint.Port.ToString();
                 return (ip);
             }
         }
