@@ -8,7 +8,7 @@ namespace vs.com.dalbero.pdss.pet_store.eCard.util
     {
         public static vs.com.dalbero.easbg.easbu.dci.ped.itf.IDCIConfiguration IDCIConfiguration;
         public static IDCILog IDCILog;
-        public static bool IsDebug { get { return ((((Dictionary<string, object>)IDCIConfiguration.GlobalParamMap)["IsDebug"].ToString() == "1") ? true : false); } }
+        public static bool IsDebug { get { return ((Dictionary<string, object>)IDCIConfiguration.GlobalParamMap)["IsDebug"].ToString() == "1"; } }
         public static void Log(DCILogLevel LogLevel, string sMsg, object oValue)
         {
             IDCILog.write((int)LogLevel, sMsg, oValue);
